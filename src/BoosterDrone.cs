@@ -29,6 +29,22 @@ namespace MoreDrones.Drones
         public override string BundleBrokenModelPath => "Model Base/model";
         public override int PurchaseCost => 40;
         public override int DirectorCost => 20;
+        public override DirectorAPI.Stage[] Stages => new[]
+        {
+            DirectorAPI.Stage.TitanicPlains,
+            DirectorAPI.Stage.DistantRoost,
+            DirectorAPI.Stage.SiphonedForest,
+            DirectorAPI.Stage.WetlandAspect,
+            DirectorAPI.Stage.AbandonedAqueduct,
+            DirectorAPI.Stage.AphelianSanctuary,
+            DirectorAPI.Stage.RallypointDelta,
+            DirectorAPI.Stage.ScorchedAcres,
+            DirectorAPI.Stage.SulfurPools,
+            DirectorAPI.Stage.AbyssalDepths,
+            DirectorAPI.Stage.SirensCall,
+            DirectorAPI.Stage.SunderedGrove,
+            DirectorAPI.Stage.SkyMeadow,
+        };
         public override Type DeathStateType => typeof(BoosterDeathState);
         public override string TierTemplateKey => GameAssetPathsBetter.RoR2_Base_Drones.Drone2_asset;
         public override Dictionary<string, string> Tokens => new Dictionary<string, string>
