@@ -188,10 +188,7 @@ namespace UnityEngine {
 		internal List<Transform> children = new List<Transform>();
 
 		public Transform parent { get; private set; }
-		public Vector3 position {
-			get => parent ? parent.localToWorldMatrix.MultiplyPoint3x4(localPosition) : localPosition;
-			set => localPosition = parent ? parent.worldToLocalMatrix.MultiplyPoint3x4(value) : value;
-		}
+		public Vector3 position => parent ? parent.localToWorldMatrix.MultiplyPoint3x4(localPosition) : localPosition;
 		public Vector3 lossyScale => parent ? Vector3.Scale(parent.lossyScale, localScale) : localScale;
 		public Matrix4x4 localToWorldMatrix => new Matrix4x4(lossyScale, position);
 		public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
@@ -451,7 +448,7 @@ namespace UnityEngine.AddressableAssets {
 namespace UnityEngine.Networking {
 	// The host example is the server, and no client is connected to receive spawned objects.
 	public static class NetworkServer {
-		public static bool active = true;
+		public static bool active => true;
 
 		public static void Spawn(GameObject obj) { }
 	}

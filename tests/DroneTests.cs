@@ -59,7 +59,7 @@ public class DroneTests {
 		Assert.Equal("mdlBoosterDrone", model.name);
 		Assert.Same(drone.droneBody.GetComponent<HealthComponent>(), model.GetComponent<HurtBox>().healthComponent);
 		Assert.Equal(150, drone.droneBody.GetComponent<CharacterBody>().baseMaxHealth);
-		Assert.DoesNotContain("[", log.ToString());
+		Assert.Empty(log.ToString());
 	}
 
 	[Fact]
@@ -109,7 +109,7 @@ public class DroneTests {
 		Assert.Null(ward.GetComponent<SlowDownProjectiles>());
 		Assert.Null(ward.GetComponent<DestroyOnTimer>());
 		Assert.Empty(drone.droneBody.GetComponentsInChildren<BuffWard>(true));
-		Assert.All(drone.droneMaster.GetComponents<AISkillDriver>(), driver => Assert.NotEqual(SkillSlot.Primary, driver.skillSlot));
+		Assert.All(drone.droneMaster.GetComponents<AISkillDriver>(), driver => Assert.Equal((AISkillDriver.AimType.AtCurrentEnemy, false), (driver.aimType, driver.skillSlot == SkillSlot.Primary)));
 	}
 
 	[Fact]
