@@ -35,6 +35,8 @@ public class DroneTests {
 
 	private static GameObject Stock => Addressables.LoadAssetAsync<InteractableSpawnCard>(RoR2_Base_Drones.iscBrokenDrone1_asset).WaitForCompletion().prefab;
 
+	private static GameObject StockBody => Stock.GetComponent<SummonMasterBehavior>().masterPrefab.GetComponent<CharacterMaster>().bodyPrefab;
+
 	private static bool Placed(DroneBase drone, string stage, params string[] categories) {
 		return Program.BuildStage(stage, categories).categories.SelectMany(category => category.cards).Any(card => card.spawnCard == drone.iSpawnCard);
 	}
@@ -141,8 +143,7 @@ public class DroneTests {
 		var drone = new CustomStageDrone();
 		drone.Initialize(new ConfigFile("BepInEx/custom.cfg"));
 		Assert.Same(drone.skill, Assert.Single(drone.droneBody.GetComponent<SkillLocator>().primary.skillFamily.variants).skillDef);
-		var stockBody = Stock.GetComponent<SummonMasterBehavior>().masterPrefab.GetComponent<CharacterMaster>().bodyPrefab;
-		Assert.Equal("Drone1Gun", Assert.Single(stockBody.GetComponent<SkillLocator>().primary.skillFamily.variants).skillDef.name);
+		Assert.Equal("Drone1Gun", Assert.Single(StockBody.GetComponent<SkillLocator>().primary.skillFamily.variants).skillDef.name);
 	}
 
 	[Fact]
@@ -188,8 +189,7 @@ public class DroneTests {
 		Assert.Equal("EquipmentDroneCommand", drone.droneBody.GetComponent<DroneCommandReceiver>().commandSkill.skillFamily.variants[0].skillDef.name);
 
 		new GameObject("RoR2Application").AddComponent<RoR2Application>();
-		var stockBody = Stock.GetComponent<SummonMasterBehavior>().masterPrefab.GetComponent<CharacterMaster>().bodyPrefab;
-		stockBody.GetComponent<DroneCommandReceiver>().commandSkill = stockBody.GetComponent<SkillLocator>().primary;
+		StockBody.GetComponent<DroneCommandReceiver>().commandSkill = StockBody.GetComponent<SkillLocator>().primary;
 		new GameObject("BepInEx").AddComponent<Main>();
 		Assert.Contains("The drone command shares the primary skill slot.", log.ToString());
 		Assert.Equal("Drone1Gun", BoosterDrone.instance.droneBody.GetComponent<DroneCommandReceiver>().commandSkill.skillFamily.variants[0].skillDef.name);
