@@ -65,7 +65,9 @@ namespace UnityEngine {
 				return value;
 			}
 			var copy = value is Array array ? array.Clone() : type.IsValueType ? value : ShallowCopy.Invoke(value, null);
-			copies[value] = copy;
+			if (!type.IsValueType) {
+				copies[value] = copy;
+			}
 			if (copy is Array items) {
 				for (var i = 0; i < items.Length; i++) {
 					items.SetValue(Copy(items.GetValue(i), copies), i);
