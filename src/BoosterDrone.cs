@@ -68,7 +68,7 @@ namespace MoreDrones.Drones
         {
             // The clone starts as the Railgunner detonated mine, so the steps below strip or
             // override what the ward should not inherit.
-            this.wardPrefab = PrefabAPI.InstantiateClone(Load<GameObject>(GameAssetPathsBetter.RoR2_DLC1_Railgunner.RailgunnerMineAltDetonated_prefab), "MoreDronesBoosterWard", false);
+            wardPrefab = PrefabAPI.InstantiateClone(Load<GameObject>(GameAssetPathsBetter.RoR2_DLC1_Railgunner.RailgunnerMineAltDetonated_prefab), "MoreDronesBoosterWard", false);
 
             var areaIndicator = wardPrefab.transform.Find("AreaIndicator");
             Transform sphere = areaIndicator ? areaIndicator.Find("Sphere") : null;
@@ -96,7 +96,7 @@ namespace MoreDrones.Drones
             buffWard.invertTeamFilter = false; //Don't target enemies
             // Copied once into the prefab, so a radius change after Setup does not reach this
             // ward.
-            buffWard.radius = this.wardRadius;
+            buffWard.radius = wardRadius;
             buffWard.buffDef = Load<BuffDef>(GameAssetPathsBetter.RoR2_Base_WarCryOnMultiKill.bdWarCryBuff_asset);
 
             RoR2.Projectile.SlowDownProjectiles slowProjectiles = wardPrefab.GetComponent<RoR2.Projectile.SlowDownProjectiles>();
