@@ -2,6 +2,7 @@ using MoreDrones.Components;
 using R2API;
 using RoR2;
 using RoR2.CharacterAI;
+using RoR2.Projectile;
 using RoR2BepInExPack;
 using System;
 using System.Collections.Generic;
@@ -99,7 +100,7 @@ namespace MoreDrones.Drones
             buffWard.radius = wardRadius;
             buffWard.buffDef = Load<BuffDef>(GameAssetPathsBetter.RoR2_Base_WarCryOnMultiKill.bdWarCryBuff_asset);
 
-            RoR2.Projectile.SlowDownProjectiles slowProjectiles = wardPrefab.GetComponent<RoR2.Projectile.SlowDownProjectiles>();
+            SlowDownProjectiles slowProjectiles = wardPrefab.GetComponent<SlowDownProjectiles>();
             // DestroyImmediate removes these from the prefab itself. Otherwise every spawned ward
             // would still slow projectiles and destroy itself on a timer.
             if (slowProjectiles) UnityEngine.Object.DestroyImmediate(slowProjectiles);
